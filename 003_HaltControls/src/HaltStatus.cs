@@ -1,0 +1,12 @@
+namespace HaltControls
+{
+    public enum HaltStatus
+    {
+        ResolvingSites,
+        Starting,
+        Stoping,
+        NotWorking,
+        Working,
+        ConnectingToTimeServer
+    }
+}

@@ -1,0 +1,14 @@
+namespace HaltControls
+{
+    public enum WebRequestType
+    {
+        DownloadDataFromServer,
+        GetTimeFromInternet,
+        DownloadSiteGroups,
+        DownloadUserData,
+        UploadUserData,
+        RegisterUser,
+        VerifyUser,
+        UpdateUserDetails
+    }
+}
