@@ -101,6 +101,41 @@ namespace SWSharedLib
 
 		public static IPAddress internetTimeIPAddress;
 
+		static SWShared()
+		{
+			soccerwinnersRegistryName = "Qualetia";
+			haltRegistryName = "Halt";
+			clientRegistryName = "Client";
+			registryInstallPathName = "InstallPath";
+			applicationInstallDateName = "InstallDate";
+
+			haltServiceName = "Halt";
+			haltMonitorServiceName = "HaltMonitor";
+
+			logFilename = "halt.log";
+			clientLogFilename = "client.log";
+			maxLogFileSize = 1024 * 1024;
+
+			defaultSecretKey = new byte[] {0x51, 0x75, 0x61, 0x6C, 0x65, 0x54, 0x69, 0x61, 0x48, 0x61, 0x6C, 0x74, 0x21, 0x4B, 0x65, 0x79};
+
+			sitesAndCategoriesDataFile = "sitesAndCategories.dat";
+			dataFilenameOnServer = "dataFromServer.dat";
+			haltFileFilterExtension = "Halt data files (*.hlt)|*.hlt";
+			simpleSitesFilterExtension = "Text files with sites (*.txt)|*.txt";
+			eventsDurationFilename = "eventsDuration.csv";
+
+			// A missing or wrong setting leaves the address null, and getTimeFromInternet then
+			// answers with the local time.
+			try
+			{
+				internetTimeIPAddress = IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["internetTimeIPAddress"]);
+			}
+			catch(Exception e)
+			{
+				internetTimeIPAddress = null;
+			}
+		}
+
 		public static String getInstallPathFromRegistryForHalt()
 		{
 			try
@@ -537,5 +572,20 @@ namespace SWSharedLib
 
 		public String Display {	get { return text; } }
 		public TimeSpan Value	{ get { return period; } set {period = value;} }
+	}
+
+	public class ComboBoxItem
+	{
+		public String text = "";
+		public long id;
+
+		public ComboBoxItem(long v, String t)
+		{
+			this.text = t;
+			this.id = v;
+		}
+
+		public String Display {	get { return text; } }
+		public long Value	{ get { return id; } set {id = value;} }
 	}
 }

@@ -20,6 +20,33 @@ namespace ZenvaNex
             hInterface = null;
         }
 
+        /*
+         * Packet actions and address type of the IP Helper packet filter API
+         */
+        private const int PF_ACTION_FORWARD = 0;
+        private const int PF_ACTION_DROP = 1;
+        private const int PF_IPV4 = 0;
+
+        // Creates the native interface and binds it to the adapter address; returns the first
+        // nonzero native status, 0 on success.
+        public unsafe int Create(IPAddress ip, bool forwardPackets)
+        {
+            hInterface = (void**)Marshal.AllocHGlobal(sizeof(void*)).ToPointer();
+            *hInterface = null;
+            ipAddress = ip;
+
+            int action = forwardPackets ? PF_ACTION_FORWARD : PF_ACTION_DROP;
+            uint ret = Module.PfCreateInterface(0, action, action, 0, 1, hInterface);
+            if (ret != 0)
+                return (int)ret;
+
+            byte[] address = ip.GetAddressBytes();
+            fixed (byte* pAddress = address)
+            {
+                return (int)Module.PfBindInterfaceToIPAddress(*hInterface, PF_IPV4, pAddress);
+            }
+        }
+
         // Convert interface handle to a pointer and free its unmanaged memory
         protected unsafe void finalize()
         {
@@ -127,25 +154,96 @@ namespace ZenvaNex
 	     */
         unsafe public int AddGlobalFilter(IPAddress ip, int globalFilter, bool forwardPackets)
         {
-            SWInterface newInterface = null;
-
-            // Keys are IPAddress values, so equal addresses share one interface; forwardPackets
-            // only takes effect when that interface is first created.
-            if (interfaces.Contains(ip))
-                newInterface = (SWInterface)interfaces[ip];
-            else
-            {
-                newInterface = new SWInterface();
-                // On a nonzero result the interface is not stored and -1 is returned, so a later
-                // call for the same IP tries creation again.
-                if (newInterface.Create(ip, forwardPackets) != 0)
-                    return -1;
-
-                interfaces.Add(ip, newInterface); 
-            }
+            SWInterface newInterface = GetOrCreateInterface(ip, forwardPackets);
+            if (newInterface == null)
+                return -1;
 
             // Returns the native status unchanged; 0 means success.
             return (int) Module.PfAddGlobalFilterToInterface(*newInterface.hInterface, globalFilter);
+        }
+
+        /* 
+         * Adds one filter on the adapter, creating its interface as AddGlobalFilter does
+         * 
+         @param: ip - The IP address of the adapter on which to add the filter
+         @param: filter - The filter rule; its direction chooses the input or output list
+         @param: forwardPackets - A boolean variable that indicates whether to forward packets
+	     */
+        unsafe public int AddFilter(IPAddress ip, SWIpFilter filter, bool forwardPackets)
+        {
+            SWInterface newInterface = GetOrCreateInterface(ip, forwardPackets);
+            if (newInterface == null)
+                return -1;
+
+            return ChangeFilter(newInterface, filter, true);
+        }
+
+        // The adapter's interface, created and stored on first use; null when creation fails.
+        private SWInterface GetOrCreateInterface(IPAddress ip, bool forwardPackets)
+        {
+            // Keys are IPAddress values, so equal addresses share one interface; forwardPackets
+            // only takes effect when that interface is first created.
+            if (interfaces.Contains(ip))
+                return (SWInterface)interfaces[ip];
+
+            SWInterface newInterface = new SWInterface();
+            // On a nonzero result the interface is not stored, so a later call for the same IP
+            // tries creation again.
+            if (newInterface.Create(ip, forwardPackets) != 0)
+                return null;
+
+            interfaces.Add(ip, newInterface);
+            return newInterface;
+        }
+
+        /* 
+         * Removes one filter added by AddFilter
+         * 
+         @param: ip - The IP address of the adapter from which to remove the filter
+         @param: filter - The filter rule as it was added
+	     */
+        unsafe public int RemoveFilter(IPAddress ip, SWIpFilter filter)
+        {
+            // An IP without a created interface returns -1 and makes no native call.
+            if (!interfaces.Contains(ip))
+                return -1;
+
+            return ChangeFilter((SWInterface)interfaces[ip], filter, false);
+        }
+
+        // Passes the filter as the one input filter (IN_DIRECTION) or the one output filter to
+        // the native add or remove call; returns the native status.
+        unsafe private int ChangeFilter(SWInterface swInterface, SWIpFilter filter, bool add)
+        {
+            byte[] srcAddr = filter.ipSource.GetAddressBytes();
+            byte[] srcMask = filter.maskSource.GetAddressBytes();
+            byte[] dstAddr = filter.ipDestination.GetAddressBytes();
+            byte[] dstMask = filter.maskDestination.GetAddressBytes();
+
+            fixed (byte* pSrcAddr = srcAddr, pSrcMask = srcMask, pDstAddr = dstAddr, pDstMask = dstMask)
+            {
+                _PF_FILTER_DESCRIPTOR descriptor = new _PF_FILTER_DESCRIPTOR();
+                descriptor.pfatType = 0;
+                descriptor.SrcAddr = pSrcAddr;
+                descriptor.SrcMask = pSrcMask;
+                descriptor.DstAddr = pDstAddr;
+                descriptor.DstMask = pDstMask;
+                descriptor.dwProtocol = (uint)filter.protocol;
+                descriptor.wSrcPort = (ushort)filter.sourcePort;
+                descriptor.wDstPort = (ushort)filter.destinationPort;
+                descriptor.wSrcPortHighRange = (ushort)filter.sourcePort;
+                descriptor.wDstPortHighRange = (ushort)filter.destinationPort;
+
+                bool input = filter.direction == SWIpFilter.IN_DIRECTION;
+                uint inCount = input ? 1u : 0u;
+                uint outCount = input ? 0u : 1u;
+                _PF_FILTER_DESCRIPTOR* inFilter = input ? &descriptor : null;
+                _PF_FILTER_DESCRIPTOR* outFilter = input ? null : &descriptor;
+
+                if (add)
+                    return (int)Module.PfAddFiltersToInterface(*swInterface.hInterface, inCount, inFilter, outCount, outFilter, null);
+                return (int)Module.PfRemoveFiltersFromInterface(*swInterface.hInterface, inCount, inFilter, outCount, outFilter);
+            }
         }
 
         /* 
