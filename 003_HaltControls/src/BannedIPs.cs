@@ -250,6 +250,26 @@ namespace HaltControls
 				file.Write(-1);
 			}
 		}
+
+		/// <summary>
+		/// Reads what writeIPsToFile wrote: -1 alone for never resolved, else the count, the
+		/// resolve time and the addresses.
+		/// </summary>
+		public void readIPsFromFile(BinaryReader file)
+		{
+			int count = file.ReadInt32();
+			if (count == -1)
+			{
+				ip = null;
+				return;
+			}
+			resolveTime = new DateTime(file.ReadInt64());
+			ip = new IPAddress[count];
+			for(int i = 0; i < count; i++)
+			{
+				ip[i] = IPAddress.Parse(file.ReadString());
+			}
+		}
 		
 	}
 }
