@@ -65,7 +65,7 @@ namespace Install
                         {
                             // get bar: start thread (non-blocking), update and show progress bar (blocking: can't do 
                             // anything on the Halt Installer until this is done) 
-                            WebRequestProgressBar progressBar = new WebRequestProgressBar(WebRequestType.AddNewUser,
+                            WebRequestProgressBar progressBar = new WebRequestProgressBar(WebRequestType.RegisterUser,
                                 userData.email, userData.username, userData.password);
                             // The request runs on its own thread and the progress dialog must be
                             // shown after starting it; ShowDialog blocks until the task reports

@@ -259,6 +259,8 @@ namespace HaltControls
 					isSuccess = false;
 				}
 
+				if (!isSuccess && displayErrorMessage)
+					MessageBox.Show(errorMessage);
 				return isSuccess;
 			}
 			catch (Exception e)

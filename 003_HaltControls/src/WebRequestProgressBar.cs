@@ -30,6 +30,8 @@ namespace HaltControls
         public DateTime syncTime = DateTime.Now;
         private delegate void MakeRequestHandler();
         private MakeRequestHandler makeRequestHandler = null;
+        private volatile bool requestDone = false;
+        private System.Windows.Forms.Timer closeTimer = null;
         #endregion
 
         #region Public Delegates
@@ -93,6 +95,8 @@ namespace HaltControls
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+            if (closeTimer != null)
+                closeTimer.Dispose();
             if (progressBar != null)
             {
                 progressBar.stop();
@@ -267,6 +271,24 @@ namespace HaltControls
             }
         }
 
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            closeTimer = new System.Windows.Forms.Timer();
+            closeTimer.Interval = 100;
+            closeTimer.Tick += new EventHandler(closeTimer_Tick);
+            closeTimer.Start();
+        }
+
+        private void closeTimer_Tick(object sender, EventArgs e)
+        {
+            if (requestDone)
+            {
+                closeTimer.Stop();
+                this.Close();
+            }
+        }
+
         #region Events for cancel and OnDownloadComplete
         private void cancelButton_Click(object sender, System.EventArgs e)
         {
@@ -279,7 +301,9 @@ namespace HaltControls
             {
                 if (makeRequestHandler != null)
                     makeRequestHandler.EndInvoke(iar);
-                this.Close();
+                // The dialog's own timer closes it, on its thread, also when the request ended
+                // before the dialog was shown.
+                requestDone = true;
             }
             catch (Exception saveException)
             {

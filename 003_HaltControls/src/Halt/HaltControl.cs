@@ -122,6 +122,43 @@ namespace Halt {
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+
+			// The time from the time server; its dialog closes by itself when the request ends.
+			WebRequestProgressBar timeRequest = new WebRequestProgressBar();
+			timeRequest.PerformTask();
+			timeRequest.ShowDialog();
+			syncTime = timeRequest.syncTime;
+			timeRequest.Dispose();
+
+			haltControlInterface = SWControls.GetHaltControlInterface();
+			populateComboBoxes();
+
+			// The saved data, with what fell due since the last run applied.
+			SWControls.unlockFiles();
+			Hashtable oldCategories = null, newCategories = null;
+			SWControls.loadSitesAndCategoriesData(out oldCategories, out newCategories, out sites, out categories, syncTime, SWShared.sitesAndCategoriesDataFile);
+			SWControls.forEachSiteSetCategoryReference(sites, categories);
+			SWControls.checkCategoriesAndSites(sites, categories, out sites, out categories, syncTime);
+			SWControls.lockFiles();
+			populateSitesListView();
+			populateCategoriesListView();
+
+			string username, password, email;
+			bool haltWorkingMode, passwordDisabled;
+			SWControls.getDataDecrypted(SWShared.getInstallPathFromRegistryForHalt() + "\\" + UsernameForm.userAndPasswordFilename, out username, out password, out haltWorkingMode, out passwordDisabled, out email);
+			updateLabelsForWorkingMode(haltWorkingMode);
+			UpdateSiteGroupsMenuItems();
+
+			categoryListView.ItemHover += new SmartListView.ItemHoverEventHandler(categoryListView_ItemHover);
+			scheduledChangeLabel.BackColor = SWControls.siteScheduledChangeBackColor;
+			scheduledChangeLabel.ForeColor = SWControls.siteScheduledChangeForeColor;
+			scheduledDeleteLabel.BackColor = SWControls.siteScheduledDeleteBackColor;
+			scheduledDeleteLabel.ForeColor = SWControls.siteScheduledDeleteForeColor;
+		}
+
+		// The status dialog's Exit closes this form, which it can only do once the form is loaded.
+		private void HaltControl_Load(object sender, System.EventArgs e) {
+			CheckStatusOfHaltService();
 		}
 
 		/// <summary>
@@ -843,6 +880,7 @@ namespace Halt {
             this.Name = "HaltControl";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Halt Control";
+            this.Load += new System.EventHandler(this.HaltControl_Load);
             this.sitesGroupBox.ResumeLayout(false);
             this.addSitePanel.ResumeLayout(false);
             this.categoryGroupBox.ResumeLayout(false);
@@ -1766,7 +1804,7 @@ namespace Halt {
                                 tmpSite = tmpSite.nextSite;
                             }
                             if (!ok) {
-                                Site newSite = (Site)((Site)tmpData).Clone();
+                                Site newSite = new Site();
                                 newSite.bannedIPs = tmpData.bannedIPs;
                                 newSite.category = tmpData.category;
                                 newSite.changeToSite = tmpData.changeToSite;
