@@ -193,8 +193,8 @@ namespace Install
                         File.Delete(dirPath + "\\" + SWShared.dataFilenameOnServer);
                     // Deletes the data folder recursively, including any files in it not listed
                     // above.
-                    if (Directory.Exists(dirPath + "\\data"))
-                        Directory.Delete(dirPath + "\\data", true);
+                    if (Directory.Exists(dirPath + "\\Data"))
+                        Directory.Delete(dirPath + "\\Data", true);
                 }
             }
             else
