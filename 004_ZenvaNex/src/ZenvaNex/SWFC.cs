@@ -25,7 +25,7 @@ namespace ZenvaNex
          */
         private const int PF_ACTION_FORWARD = 0;
         private const int PF_ACTION_DROP = 1;
-        private const int PF_IPV4 = 0;
+        internal const int PF_IPV4 = 0;
 
         // Creates the native interface and binds it to the adapter address; returns the first
         // nonzero native status, 0 on success.
@@ -223,7 +223,7 @@ namespace ZenvaNex
             fixed (byte* pSrcAddr = srcAddr, pSrcMask = srcMask, pDstAddr = dstAddr, pDstMask = dstMask)
             {
                 _PF_FILTER_DESCRIPTOR descriptor = new _PF_FILTER_DESCRIPTOR();
-                descriptor.pfatType = 0;
+                descriptor.pfatType = SWInterface.PF_IPV4;
                 descriptor.SrcAddr = pSrcAddr;
                 descriptor.SrcMask = pSrcMask;
                 descriptor.DstAddr = pDstAddr;
