@@ -17,7 +17,7 @@ namespace SWSharedLib
 
 		public SWProgressBar()
 		{
-			this.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
+			this.SetStyle(ControlStyles.ResizeRedraw, true);
 			this.timer = new System.Windows.Forms.Timer();
 			this.timer.Interval = 50;
 			this.timer.Tick += new EventHandler(this.timer_Tick);
