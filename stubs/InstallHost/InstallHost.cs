@@ -38,22 +38,13 @@ namespace InstallHost
 					action.Uninstall(null);
 				}
 				Console.WriteLine(args[0] + " finished: " + folder);
-				return Exit(0);
+				return 0;
 			}
 			catch (InstallException e)
 			{
 				Console.Error.WriteLine(args[0] + " failed: " + e.Message);
-				return Exit(1);
+				return 1;
 			}
-		}
-
-		// The forms that the custom action leaves undisposed are finalized while Mono's X11
-		// driver still runs; at process exit their finalizers crash it.
-		private static int Exit(int code)
-		{
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
-			return code;
 		}
 
 		/// <summary>

@@ -10,16 +10,8 @@ using Xunit;
 
 namespace Halt.Tests
 {
-	public class InstallTests : IDisposable
+	public class InstallTests
 	{
-		// CustomAction leaves its dialogs undisposed; their finalizers must run while Mono's X11
-		// driver is still up, not at the runner's exit.
-		public void Dispose()
-		{
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
-		}
-
 		// Answers the first open dialog of type T from the dialog's own message loop.
 		private static void AnswerDialog<T>(Action<T> answer) where T : Form
 		{
