@@ -1,9 +1,7 @@
 using System;
-using System.Collections;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using SWSharedLib;
 
 namespace HaltControls
 {
@@ -34,16 +32,10 @@ namespace HaltControls
 			//
 			InitializeComponent();
 
-			// The same categories as the main window offers for new sites: top level, not expired.
-			ArrayList arrayList = new ArrayList();
-			for (Category category = parent.categories; category != null; category = category.getNextCategory())
+			// The categories that the main window offers for new sites.
+			if (parent.chooseCategoryComboBox.DataSource != null)
 			{
-				if (category.parentCID == -1 && category.until.Ticks > parent.syncTime.Ticks)
-					arrayList.Add(new ComboBoxItem(category.cid, category.name));
-			}
-			if (arrayList.Count > 0)
-			{
-				categoryComboBox.DataSource = arrayList;
+				categoryComboBox.DataSource = parent.chooseCategoryComboBox.DataSource;
 				categoryComboBox.DisplayMember = "Display";
 				categoryComboBox.ValueMember = "Value";
 			}

@@ -21,7 +21,7 @@ namespace Halt {
 		private System.Windows.Forms.GroupBox sitesGroupBox;
 		private System.Windows.Forms.Panel addSitePanel;
 		private System.Windows.Forms.TextBox newSiteTextBox;
-		private System.Windows.Forms.ComboBox chooseCategoryComboBox;
+		internal System.Windows.Forms.ComboBox chooseCategoryComboBox;
 		private System.Windows.Forms.Button addSiteButton;
 		private System.Windows.Forms.Button deleteSiteButton;
 		private System.Windows.Forms.GroupBox categoryGroupBox;
