@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
+using System.Runtime.Remoting.Lifetime;
 using System.Threading;
 using HaltControls;
 using HaltControls.Remoting;
@@ -26,6 +27,8 @@ namespace HaltServiceStandIn
 			HaltRemotingSingleton status = new HaltRemotingSingleton();
 			ChannelServices.RegisterChannel(new TcpServerChannel(SWControls.HALT_REMOTING_PORT), false);
 			RemotingServices.Marshal(status, SWControls.HALT_REMOTING_URI);
+			// The sponsor renews the status object's lease, so it stays published while this runs.
+			new ClientSponsor().Register(status);
 
 			Report(status, HaltStatus.Starting, "Starting");
 			Thread.Sleep(secondsStarting * 1000);
