@@ -105,9 +105,8 @@ namespace HaltControls
 			if (this.until.Ticks < until.Ticks)
 					this.until = until;
 
-			// A null schedule leaves scheduleExists as it was; update never clears it.
-			if (schedule != null)
-				scheduleExists = true;
+			// scheduleExists follows the new schedule, so a null schedule clears it.
+			scheduleExists = schedule != null;
 			this.schedule = schedule;
 			this.change = change;
 			this.autoUpdate = autoUpdate;

@@ -176,14 +176,16 @@ namespace HaltControls
 						this.haltStatusLabel.Text=message;
 					if(closeForm)
 					{
-						this.timer.Stop();
+						if(this.timer!=null)
+							this.timer.Stop();
 						this.Close();
 					}
 				}
 			}
 			catch(System.Net.Sockets.SocketException)
 			{
-				this.timer.Stop();
+				if(this.timer!=null)
+					this.timer.Stop();
 				this.Close();
 			}
 			catch(Exception excp)

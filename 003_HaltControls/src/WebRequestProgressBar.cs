@@ -95,9 +95,10 @@ namespace HaltControls
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
-            if (closeTimer != null)
+            // The controls are released only on an explicit Dispose, never from the finalizer.
+            if (disposing && closeTimer != null)
                 closeTimer.Dispose();
-            if (progressBar != null)
+            if (disposing && progressBar != null)
             {
                 progressBar.stop();
                 progressBar.Dispose();
@@ -239,8 +240,11 @@ namespace HaltControls
                 t.Start();
                 if (t.Join(SWControls.GET_TIME_TIMEOUT) == false)
                 {
-                    this.syncTime = DateTime.Now;
+                    // The late worker is stopped and waited for first, so its write can't land
+                    // after the local time.
                     t.Abort();
+                    t.Join();
+                    this.syncTime = DateTime.Now;
                     t = null;
                 }
                 success = true;

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
@@ -52,14 +54,108 @@ namespace Halt.Tests
 			}
 		}
 
-		[Fact]
-		public void TheStatusDialogFollowsTheServiceAndClosesWhenItWorks()
+		private static object Call(object form, string name, params object[] args)
 		{
-			HaltRemotingSingleton service = new HaltRemotingSingleton();
+			return form.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+		}
+
+		private static Category TopCategory(string name, long cid, DateTime until, bool autoUpdate, DateTime now)
+		{
+			return new Category(name, name + " sites", Category.Always_Block, until, null, Schedule.OneDay, autoUpdate, cid, null, now, -1);
+		}
+
+		[Fact]
+		public void ADelayedChangeGetsAnIdAboveEveryCategory()
+		{
+			using (new TestInstallFolder())
+			{
+				DateTime now = DateTime.Now;
+				Category games = TopCategory("Games", 1, now.AddYears(1), false, now);
+				Category pending = new Category("Games", "Games sites", Category.Never_Block, now.AddYears(1), null, Schedule.OneDay, false, 3, null, now, 1);
+				pending.setStartDate(now.AddDays(1), now);
+				games.setNextCategory(pending);
+				pending.setNextCategory(TopCategory("News", 4, now.AddYears(1), false, now));
+				SWControls.saveSitesAndCategoriesData(new Site("play.example", 1, 1, null), games, SWShared.sitesAndCategoriesDataFile);
+
+				using (HaltControl form = new HaltControl())
+				{
+					long cid = (long)Call(form, "addNewCategory", now.AddDays(1), 1L, now, "Games", "Games sites", Category.Schedule_Block, Schedule.OneDay, SWControls.no, now.AddYears(1), new Schedule(), false);
+					Assert.Equal(5L, cid);
+					Assert.Equal(5L, form.categories.getNextCategory().cid);
+				}
+			}
+		}
+
+		[Fact]
+		public void DownloadedRulesKeepTheirAutoUpdateAndARefusedCategoryBringsNoSites()
+		{
+			using (TestInstallFolder install = new TestInstallFolder())
+			{
+				DateTime now = DateTime.Now;
+				Category news = TopCategory("News", 1, now.AddYears(1), true, now);
+				news.setNextCategory(TopCategory("Expired", 2, now.AddDays(-1), false, now));
+				Site newsSite = new Site("news.example", 1, 1, null);
+				newsSite.setNextSite(new Site("expired.example", 2, 2, null));
+				string downloaded = Path.Combine(install.Path, "Data", "rules.hlt");
+				SWControls.saveSitesAndCategoriesData(newsSite, news, downloaded);
+
+				using (HaltControl form = new HaltControl())
+				{
+					Call(form, "mergeDataFileFromSWServerWithUserData", downloaded);
+					Category categories = form.categories;
+					Site sites = Field<Site>(form, "sites");
+					Assert.Equal("News", categories.name);
+					Assert.True(categories.autoUpdate);
+					Assert.Null(categories.getNextCategory());
+					Assert.Equal("news.example", sites.url);
+					Assert.Equal(categories.cid, sites.cid);
+					Assert.Null(sites.getNextSite());
+				}
+			}
+		}
+
+		// Publishes the service's status object on the Halt remoting port while the action runs.
+		private static void WithService(HaltRemotingSingleton service, Action action)
+		{
 			TcpServerChannel channel = new TcpServerChannel("HaltServiceTest", SWControls.HALT_REMOTING_PORT);
 			ChannelServices.RegisterChannel(channel, false);
 			RemotingServices.Marshal(service, SWControls.HALT_REMOTING_URI);
 			try
+			{
+				action();
+			}
+			finally
+			{
+				RemotingServices.Disconnect(service);
+				ChannelServices.UnregisterChannel(channel);
+			}
+		}
+
+		private class UnreachableService : HaltRemotingSingleton
+		{
+			public override HaltStatus GetHaltStatus()
+			{
+				throw new SocketException((int)SocketError.ConnectionRefused);
+			}
+		}
+
+		[Fact]
+		public void TheStatusDialogIsMadeWhenTheServiceCantBeReached()
+		{
+			WithService(new UnreachableService(), () =>
+			{
+				using (HaltStatusForm form = new HaltStatusForm())
+				{
+					Assert.False(form.exit);
+				}
+			});
+		}
+
+		[Fact]
+		public void TheStatusDialogFollowsTheServiceAndClosesWhenItWorks()
+		{
+			HaltRemotingSingleton service = new HaltRemotingSingleton();
+			WithService(service, () =>
 			{
 				service.SetHaltStatus(HaltStatus.ResolvingSites);
 				service.SetNumberOfSitesToBeResolved(3);
@@ -83,12 +179,7 @@ namespace Halt.Tests
 					Assert.False(form.exit);
 					Assert.Equal("Halt is working.", label.Text);
 				}
-			}
-			finally
-			{
-				RemotingServices.Disconnect(service);
-				ChannelServices.UnregisterChannel(channel);
-			}
+			});
 		}
 	}
 }

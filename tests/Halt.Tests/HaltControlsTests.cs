@@ -40,7 +40,9 @@ namespace Halt.Tests
 				Schedule schedule = new Schedule();
 				schedule.week[2, 9] = SWControls.accessAllowed;
 				Category scheduled = NewCategory(1, -1, Category.Schedule_Block, schedule, Schedule.SevenDays);
-				Category pending = NewCategory(2, 1, Category.Always_Block, null, Schedule.Immediate);
+				Category pending = NewCategory(2, 1, Category.Always_Block, new Schedule(), Schedule.Immediate);
+				// An update without a schedule drops the one the category had, also in the file.
+				pending.update("name2", "description2", Category.Always_Block, syncTime.AddYears(1), null, Schedule.Immediate, false, 2, syncTime);
 				pending.setStartDate(syncTime.AddDays(7), syncTime);
 
 				Site changing = new Site("changing.example", 1, 1, null);

@@ -967,6 +967,7 @@ namespace Halt {
                         }
                     }
                 }
+                pen.Dispose();
             }
         }
 
@@ -1061,13 +1062,13 @@ namespace Halt {
                     Category tmpCategories = this.categories;
                     long nextCID = 0;
                     Category sameParentCategory = null;
-                    // The scan stops at the first matching child. In that case nextCID is only the
-                    // highest cid seen so far, not the list-wide maximum.
-                    while (tmpCategories != null && sameParentCategory == null) {
+                    // The scan goes over the whole list, so nextCID is the list-wide maximum also
+                    // when a matching child is found.
+                    while (tmpCategories != null) {
                         // A category whose parentCID matches an existing child (not -1) updates
                         // that pending child in place, so each parent has at most one pending
                         // change.
-                        if (tmpCategories.parentCID == parentCID && tmpCategories.parentCID != -1) {
+                        if (sameParentCategory == null && tmpCategories.parentCID == parentCID && tmpCategories.parentCID != -1) {
                             sameParentCategory = tmpCategories;
                         }
                         // New ids are the maximum existing cid plus 1, so an empty list starts at
@@ -1080,7 +1081,7 @@ namespace Halt {
                     nextCID += 1;
                     CID = nextCID;
                     if(sameParentCategory != null) {
-                        sameParentCategory.update(name, description, block, untilDateTime, schedule, change, this.categoryAutoUpdateComboBox.Text.Equals(SWControls.yes), nextCID, syncTime);
+                        sameParentCategory.update(name, description, block, untilDateTime, schedule, change, autoupdate.Equals(SWControls.yes), nextCID, syncTime);
                     }
                     else {
                         if (schedule != null) {
@@ -1088,7 +1089,7 @@ namespace Halt {
                             // change the stored category.
                             schedule = schedule.GetCopy();
                         }
-                        Category category = new Category(name, description, block, untilDateTime, schedule, change, this.categoryAutoUpdateComboBox.Text.Equals(SWControls.yes), nextCID, null, syncTime, parentCID);
+                        Category category = new Category(name, description, block, untilDateTime, schedule, change, autoupdate.Equals(SWControls.yes), nextCID, null, syncTime, parentCID);
                         category.setStartDate(startDate, syncTime);
                         if (categories == null) {
                             categories = category;
@@ -1171,9 +1172,9 @@ namespace Halt {
 						// delayed child copy instead of in place.
 						if (importantFieldIsChanged(category) && categoriesTmp.until.Ticks > syncTime.Ticks && !categoriesTmp.change.Equals(Schedule.Immediate)) {
 							clone = true;
-							// Moving from Never to Schedule, or from Schedule to Always, only
-							// makes blocking stricter, so it is applied at once without a delay.
-							if (category.block.Equals(Category.Never_Block) && this.categoryBlockComboBox.Text.Equals(Category.Schedule_Block)) {
+							// Moving from Never to Schedule or Always, or from Schedule to Always,
+							// only makes blocking stricter, so it is applied at once without a delay.
+							if (category.block.Equals(Category.Never_Block) && (this.categoryBlockComboBox.Text.Equals(Category.Schedule_Block) || this.categoryBlockComboBox.Text.Equals(Category.Always_Block))) {
 								clone = false;
 							}
 							else if (category.block.Equals(Category.Schedule_Block) && this.categoryBlockComboBox.Text.Equals(Category.Always_Block)) {
@@ -1337,15 +1338,16 @@ namespace Halt {
 				else {
 					Site tmpSites = sites;
 					bool okToAdd = false;
-					// A URL that is already present stops the append. The last node is never
-					// compared, and a site added to an empty list is not checked at all.
+					// A URL that is already present stops the append. The loop stops on the last
+					// node, which is compared before the append; a site added to an empty list is
+					// not checked at all.
 					while (tmpSites.getNextSite() != null) {
 						if (tmpSites.url.Equals(s.url)) {
 							okToAdd = true;
 						}
 						tmpSites = tmpSites.getNextSite();	
 					}
-					if (!okToAdd) {
+					if (!okToAdd && !tmpSites.url.Equals(s.url)) {
 						tmpSites.setNextSite(s);
 					}
 				}
@@ -1770,6 +1772,7 @@ namespace Halt {
             }
 			catch(Exception exc) {
 				SWControls.writeToLogFile("Halt Control: " + exc.ToString());
+				ok = false;
 			}
             CheckStatusOfHaltService();
 			return ok;
@@ -1783,8 +1786,9 @@ namespace Halt {
                 SWControls.loadSitesAndCategoriesData(out oldHashCategory, out newHashCategory, out sitesInComeData, out categoriesInComeData, syncTime, downloadedFile);
 
                 // Each incoming category is re-added with a fresh cid, and its sites are moved to
-                // that cid. A site whose URL already exists locally is skipped, and its cid is set
-                // to -1 so later categories do not pick it up again.
+                // that cid. A site whose URL already exists locally, or whose category is refused
+                // (cid -1), is skipped, and its cid is set to -1 so later categories do not pick it
+                // up again.
                 while (categoriesInComeData != null) {
                     string auto = categoriesInComeData.autoUpdate ? SWControls.yes : SWControls.no;
                     // parentCID -1 means a top-level category, so an incoming category is never
@@ -1803,7 +1807,7 @@ namespace Halt {
                                 }
                                 tmpSite = tmpSite.nextSite;
                             }
-                            if (!ok) {
+                            if (!ok && newCid != -1) {
                                 Site newSite = new Site();
                                 newSite.bannedIPs = tmpData.bannedIPs;
                                 newSite.category = tmpData.category;
@@ -1824,7 +1828,8 @@ namespace Halt {
                     // called on it. If no local site uses the new cid, the category just added is
                     // unlinked from the list again.
                     categoriesInComeData.cid = newCid;
-                    this.DeleteCategory(categoriesInComeData);
+                    if (newCid != -1)
+                        this.DeleteCategory(categoriesInComeData);
                     categoriesInComeData = categoriesInComeData.getNextCategory();
                 }
                 this.populateCategoriesListView();
@@ -1977,6 +1982,8 @@ namespace Halt {
 		}
 		
 		private void UpdateSiteGroupsMenuItems() {
+			TextReader sReader = null;
+			XmlTextReader xmlReader = null;
 			try {
 				string curr_path = SWShared.getInstallPathFromRegistryForHalt();
 				string siteGroupsPath = curr_path + "\\Data\\SiteGroups.xml";
@@ -1987,8 +1994,8 @@ namespace Halt {
 					downloadMI.MenuItems.Add(updateSiteGroupsMI);
 					downloadMI.MenuItems.Add(updateSiteGroupsSeparatorMI);
 
-					TextReader sReader = new StreamReader(siteGroupsPath);
-					XmlTextReader xmlReader = new XmlTextReader(sReader);
+					sReader = new StreamReader(siteGroupsPath);
+					xmlReader = new XmlTextReader(sReader);
 					// With no resolver, external entities and DTD references in the downloaded XML
 					// are not fetched.
 					xmlReader.XmlResolver = null;
@@ -2018,12 +2025,17 @@ namespace Halt {
 							}
 						}
 					}
-					xmlReader.Close();
-					sReader.Close();
 				}
 			}
 			catch (Exception exc) {
 				SWControls.writeToLogFile("HaltControl: UpdateSiteGroupsMenuItems: " + exc.ToString());
+			}
+			finally {
+				// Closed also when the downloaded file is malformed, so it is not left locked.
+				if (xmlReader != null)
+					xmlReader.Close();
+				if (sReader != null)
+					sReader.Close();
 			}
 		}
 		
