@@ -9,8 +9,6 @@ namespace Halt.Tests
 	/// </summary>
 	public class ZenvaNexTests
 	{
-		private const int ERROR_INVALID_HANDLE = 6;
-
 		private static SWIpFilter OutboundFilter(IPAddress destination)
 		{
 			SWIpFilter filter = new SWIpFilter();
@@ -63,8 +61,8 @@ namespace Halt.Tests
 			Assert.Equal(0, controller.UnbindInterfaces());
 
 			controller.Dispose();
-			// Dispose deleted the native interface, so its handle is no longer known.
-			Assert.Equal(ERROR_INVALID_HANDLE, controller.AddGlobalFilter(adapter, SWFC.GF_FRAGMENTS, false));
+			// Dispose deleted the native interface and dropped it from the table.
+			Assert.Empty(controller.interfaces);
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace ZenvaNex
         }
 
         // Convert interface handle to a pointer and free its unmanaged memory
-        protected unsafe void finalize()
+        internal unsafe void finalize()
         {
             // A null pointer means no handle memory was ever allocated, so there is nothing to
             // free.
@@ -93,7 +93,7 @@ namespace ZenvaNex
          */
         public const int ANY_PROTOCOL = 0;
   	    public const int TCP_PROTOCOL = 6;	
-  	    public const int UDP_PROTOCOL = 23;
+  	    public const int UDP_PROTOCOL = 17;
   	    public const int ICMP_PROTOCOL = 1;
 
         public int direction;				// Filtering direction
@@ -276,7 +276,8 @@ namespace ZenvaNex
             
             swInterface = null;
 
-            // Entries stay in the table after unbinding and deleting.
+            // Each entry's handle memory is freed after unbinding and deleting, and the table is
+            // emptied, so no deleted handle is used again.
             enumerator = interfaces.GetEnumerator();
             while (enumerator.MoveNext())
             {
@@ -287,7 +288,9 @@ namespace ZenvaNex
 
                 // Delete interfaces on which global filers were applied
                 Module.PfDeleteInterface(*swInterface.hInterface);
+                swInterface.finalize();
             }
+            interfaces.Clear();
         }
 
         /* 
