@@ -38,6 +38,9 @@ namespace Install
 				haltPath = softwarePath.CreateSubKey("Halt");
                 // Other Halt components read the install folder from this value.
                 haltPath.SetValue(SWShared.registryInstallPathName, dirPath);
+                haltPath.Close();
+                softwarePath.Close();
+                swKey.Close();
 			}
 			catch( Exception e )
 			{
@@ -118,9 +121,12 @@ namespace Install
             }
             else if (userData.status == 3)
             {
-                // Status 3 means the user refused both options; rolling back here and then
-                // throwing makes the installer abort instead of finishing without credentials.
-                Rollback(mySavedState);
+                // Status 3 means the user refused both options. base.Install has not run, so only
+                // the install folder written above is taken back, and throwing makes the installer
+                // abort instead of finishing without credentials.
+                haltPath = Registry.LocalMachine.OpenSubKey("Software\\Qualetia\\Halt", true);
+                haltPath.DeleteValue(SWShared.registryInstallPathName);
+                haltPath.Close();
                 throw new System.Configuration.Install.InstallException("" +
                     "In order to use Halt you must specify username and password " +
                     "or choose not to use username and password. Installation will not continue.\n");
@@ -178,6 +184,7 @@ namespace Install
                 {
                     softwarePath.Close();
                 }
+                swKey.Close();
                 // Saved data is kept unless the user confirms, so a reinstall can reuse it.
                 DialogResult result = MessageBox.Show("Delete saved data files (sites and categories, " +
                     "log and other files)?", "Confirm delete", MessageBoxButtons.YesNo);
