@@ -140,10 +140,13 @@ namespace SWSharedLib
 		{
 			try
 			{
-				RegistryKey hkml = Registry.LocalMachine.OpenSubKey("Software",true);
+				RegistryKey hkml = Registry.LocalMachine.OpenSubKey("Software");
 				RegistryKey soccerwinnersPlusKey = hkml.OpenSubKey(soccerwinnersRegistryName);
 				RegistryKey haltKey = soccerwinnersPlusKey.OpenSubKey(haltRegistryName);
 				String serviceInstallPath = (String)haltKey.GetValue(registryInstallPathName);
+				haltKey.Close();
+				soccerwinnersPlusKey.Close();
+				hkml.Close();
 				return serviceInstallPath;
 			}
 			catch(Exception e)
@@ -156,10 +159,13 @@ namespace SWSharedLib
 		{
 			try
 			{
-				RegistryKey hkml = Registry.LocalMachine.OpenSubKey("Software",true);
+				RegistryKey hkml = Registry.LocalMachine.OpenSubKey("Software");
 				RegistryKey soccerwinnersPlusKey = hkml.OpenSubKey(soccerwinnersRegistryName);
 				RegistryKey clientKey = soccerwinnersPlusKey.OpenSubKey(clientRegistryName);
 				String clientInstallPath = (String)clientKey.GetValue(registryInstallPathName);
+				clientKey.Close();
+				soccerwinnersPlusKey.Close();
+				hkml.Close();
 				return clientInstallPath;
 			}
 			catch(Exception e)
@@ -548,6 +554,7 @@ namespace SWSharedLib
 							writeToClientLogFile("loadEventsDurationList: Invalid csv line!");
 						}
 					}
+					reader.Close();
 
 				}
 			}
