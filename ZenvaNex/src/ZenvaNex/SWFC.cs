@@ -36,14 +36,14 @@ namespace ZenvaNex
             ipAddress = ip;
 
             int action = forwardPackets ? PF_ACTION_FORWARD : PF_ACTION_DROP;
-            uint ret = Module.PfCreateInterface(0, action, action, 0, 1, hInterface);
+            uint ret = NativeMethods.PfCreateInterface(0, action, action, 0, 1, hInterface);
             if (ret != 0)
                 return (int)ret;
 
             byte[] address = ip.GetAddressBytes();
             fixed (byte* pAddress = address)
             {
-                return (int)Module.PfBindInterfaceToIPAddress(*hInterface, PF_IPV4, pAddress);
+                return (int)NativeMethods.PfBindInterfaceToIPAddress(*hInterface, PF_IPV4, pAddress);
             }
         }
 
@@ -159,7 +159,7 @@ namespace ZenvaNex
                 return -1;
 
             // Returns the native status unchanged; 0 means success.
-            return (int) Module.PfAddGlobalFilterToInterface(*newInterface.hInterface, globalFilter);
+            return (int) NativeMethods.PfAddGlobalFilterToInterface(*newInterface.hInterface, globalFilter);
         }
 
         /* 
@@ -241,8 +241,8 @@ namespace ZenvaNex
                 _PF_FILTER_DESCRIPTOR* outFilter = input ? null : &descriptor;
 
                 if (add)
-                    return (int)Module.PfAddFiltersToInterface(*swInterface.hInterface, inCount, inFilter, outCount, outFilter, null);
-                return (int)Module.PfRemoveFiltersFromInterface(*swInterface.hInterface, inCount, inFilter, outCount, outFilter);
+                    return (int)NativeMethods.PfAddFiltersToInterface(*swInterface.hInterface, inCount, inFilter, outCount, outFilter, null);
+                return (int)NativeMethods.PfRemoveFiltersFromInterface(*swInterface.hInterface, inCount, inFilter, outCount, outFilter);
             }
         }
 
@@ -263,7 +263,7 @@ namespace ZenvaNex
                 return -1;
 
             // Returns the native status unchanged.
-            return (int)Module.PfRemoveGlobalFilterFromInterface(*removeInterface.hInterface, globalFilter);
+            return (int)NativeMethods.PfRemoveGlobalFilterFromInterface(*removeInterface.hInterface, globalFilter);
         }
 
         /* 
@@ -273,8 +273,6 @@ namespace ZenvaNex
         {
             SWInterface swInterface = null;
             IDictionaryEnumerator enumerator = null;
-            
-            swInterface = null;
 
             // Each entry's handle memory is freed after unbinding and deleting, and the table is
             // emptied, so no deleted handle is used again.
@@ -284,10 +282,10 @@ namespace ZenvaNex
                 swInterface = (SWInterface)enumerator.Value;
 
                 // Unbind interfaces on which global filers were applied
-                Module.PfUnBindInterface(*swInterface.hInterface);
+                NativeMethods.PfUnBindInterface(*swInterface.hInterface);
 
                 // Delete interfaces on which global filers were applied
-                Module.PfDeleteInterface(*swInterface.hInterface);
+                NativeMethods.PfDeleteInterface(*swInterface.hInterface);
                 swInterface.finalize();
             }
             interfaces.Clear();
@@ -310,7 +308,7 @@ namespace ZenvaNex
                 swInterface = (SWInterface)enumerator.Value;
 
                 //Unbinds interfaces on which global filers were applied
-                ret = Module.PfUnBindInterface(*swInterface.hInterface);
+                ret = NativeMethods.PfUnBindInterface(*swInterface.hInterface);
                 if (ret != 0)
                     return (int)ret;
             }

@@ -27,7 +27,7 @@ internal unsafe struct _PF_FILTER_DESCRIPTOR
 /// Native IP Helper packet filtering entry points; every status comes back as a raw return code,
 /// never as an exception.
 /// </summary>
-internal class Module
+internal class NativeMethods
 {
 	/// <summary>
 	/// PreserveSig hands the native return value through as-is; SuppressUnmanagedCodeSecurity skips
@@ -35,40 +35,40 @@ internal class Module
 	/// </summary>
 	[DllImport("iphlpapi.dll")]
 	[MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	public static extern unsafe uint PfDeleteInterface(void* p0);
+	public static extern unsafe uint PfDeleteInterface(void* pInterface);
 
 	[DllImport("iphlpapi.dll")]
 	[MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    unsafe public static extern uint PfBindInterfaceToIPAddress(void* p0, int p1, byte* p2);
+    unsafe public static extern uint PfBindInterfaceToIPAddress(void* pInterface, int pfatLinkType, byte* IPAddress);
 
     [DllImport("iphlpapi.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    unsafe public static extern uint PfCreateInterface(uint p0, int p1, int p2, int p3, int p4, void** p5);
+    unsafe public static extern uint PfCreateInterface(uint dwName, int inAction, int outAction, int bUseLog, int bMustBeUnique, void** ppInterface);
 
     [DllImport("iphlpapi.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    unsafe public static extern uint PfAddFiltersToInterface(void* p0, uint p1, _PF_FILTER_DESCRIPTOR* p2, uint p3,
-                                                  _PF_FILTER_DESCRIPTOR* p4, void** p5);
+    unsafe public static extern uint PfAddFiltersToInterface(void* ih, uint cInFilters, _PF_FILTER_DESCRIPTOR* pfiltIn, uint cOutFilters,
+                                                  _PF_FILTER_DESCRIPTOR* pfiltOut, void** pfHandle);
 
     [DllImport("iphlpapi.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    unsafe public static extern uint PfAddGlobalFilterToInterface(void* p0, int p1);
+    unsafe public static extern uint PfAddGlobalFilterToInterface(void* pInterface, int gfFilter);
 
     [DllImport("iphlpapi.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    unsafe public static extern uint PfRemoveFiltersFromInterface(void* p0, uint p1, _PF_FILTER_DESCRIPTOR* p2, uint p3,
-                                                     _PF_FILTER_DESCRIPTOR* p4);
+    unsafe public static extern uint PfRemoveFiltersFromInterface(void* ih, uint cInFilters, _PF_FILTER_DESCRIPTOR* pfiltIn, uint cOutFilters,
+                                                     _PF_FILTER_DESCRIPTOR* pfiltOut);
 
     [DllImport("iphlpapi.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    unsafe public static extern uint PfRemoveGlobalFilterFromInterface(void* p0, int p1);
+    unsafe public static extern uint PfRemoveGlobalFilterFromInterface(void* pInterface, int gfFilter);
 
     /// <summary>
     /// Detaches the interface from its adapter; the handle remains valid until PfDeleteInterface.
     /// </summary>
     [DllImport("iphlpapi.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-	unsafe public static extern uint PfUnBindInterface(void* p0);
+	unsafe public static extern uint PfUnBindInterface(void* pInterface);
 
 	[MethodImpl(MethodImplOptions.PreserveSig|MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
 	unsafe public static extern int NativeHelper(void* p0, uint p1, void* p2);
