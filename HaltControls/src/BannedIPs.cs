@@ -100,37 +100,36 @@ namespace HaltControls
 				if (ip != null)
 				{
 					parent.OnURLResolved();
-					// Layout: the first half holds outbound rules (direction 1, destination =
-					// address) and the second half holds inbound rules (direction 0, source =
+					// Layout: the first half holds outbound rules (OUT_DIRECTION, destination =
+					// address) and the second half holds inbound rules (IN_DIRECTION, source =
 					// address). For example, with 2 addresses, indices 0-1 are outbound and 2-3
 					// are inbound.
 					filters = new ZenvaNex.SWIpFilter[ip.Length*2];
-					j = 1;
 					for(i = 0; i < ip.Length; i++)
 					{
 						filters[i] = new ZenvaNex.SWIpFilter();
 
 						// do not change the order of filters[...].direction !!!!!!!!
-						filters[i].direction         = 1;
+						filters[i].direction         = ZenvaNex.SWIpFilter.OUT_DIRECTION;
 						filters[i].ipSource          = IPAddress.Any;
 						filters[i].maskSource        = IPAddress.Any;
 						filters[i].ipDestination     = ip[i];
 						filters[i].maskDestination   = ip[i];
-						filters[i].protocol          = 0;
-						filters[i].sourcePort        = 0;
-						filters[i].destinationPort   = 0;
+						filters[i].protocol          = ZenvaNex.SWIpFilter.ANY_PROTOCOL;
+						filters[i].sourcePort        = ZenvaNex.SWIpFilter.ANY_TCPUDP_PORTS;
+						filters[i].destinationPort   = ZenvaNex.SWIpFilter.ANY_TCPUDP_PORTS;
 
 						// do not change the order of filters[...].direction !!!!!!!!
 						j = ip.Length + i;
 						filters[j] = new ZenvaNex.SWIpFilter();
-						filters[j].direction          = 0;
+						filters[j].direction          = ZenvaNex.SWIpFilter.IN_DIRECTION;
 						filters[j].ipSource           = ip[i];
 						filters[j].maskSource         = ip[i];
 						filters[j].ipDestination      = IPAddress.Any;
 						filters[j].maskDestination    = IPAddress.Any;
-						filters[j].protocol           = 0;
-						filters[j].sourcePort         = 0;
-						filters[j].destinationPort    = 0;
+						filters[j].protocol           = ZenvaNex.SWIpFilter.ANY_PROTOCOL;
+						filters[j].sourcePort         = ZenvaNex.SWIpFilter.ANY_TCPUDP_PORTS;
+						filters[j].destinationPort    = ZenvaNex.SWIpFilter.ANY_TCPUDP_PORTS;
 					}
 				} else
 				{
@@ -165,7 +164,7 @@ namespace HaltControls
 		/// Short description:
 		///		Applies this filter into ALL network devices, so after applying
 		///		this, no connections from any adapter (dial-up, LAN, wireless)
-		///		will be made to this particulliar URL.
+		///		will be made to this particular URL.
 		/// </summary>
 		public void applyFilters()
 		{
@@ -194,7 +193,7 @@ namespace HaltControls
 		/// <summary>
 		/// Short description:
 		///		Removes this filter from ALL network devices, so after applying
-		///		and then disabling, connections will be made to this particulliar URL.
+		///		and then disabling, connections will be made to this particular URL.
 		///		It applies without stopping filtering.
 		/// </summary>
 		public void disableFilters()

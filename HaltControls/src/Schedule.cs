@@ -79,7 +79,7 @@ namespace HaltControls
 				for(int day_of_week=0;day_of_week<SWControls.numberOfDays;day_of_week++)
 				{
 					for(int hour_of_day=0;hour_of_day<SWControls.numberOfHours;hour_of_day++)
-						file.Write((bool)week[day_of_week,hour_of_day]);
+						file.Write(week[day_of_week,hour_of_day]);
 				}
 				return true;
 			}
@@ -100,8 +100,7 @@ namespace HaltControls
 			{
 				if(this.week!=null)
 				{
-					Schedule copy=null;
-					copy=new Schedule();
+					Schedule copy=new Schedule();
 					copy.week=(bool [,] )this.week.Clone();
 					return copy;
 				}

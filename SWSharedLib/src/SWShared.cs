@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Collections;
 using System.Threading;
 using Microsoft.Win32;
-using SWSharedLib;
 namespace SWSharedLib
 {
 	public enum _Mode		// NTP message can be sent from either client or server with different modes, 
@@ -177,13 +176,11 @@ namespace SWSharedLib
 		public static DateTime getTimeFromInternet()
 		{
 			NTPClient obj;
-			IPAddress hostIPAddress;
 
 			try 
 			{
-				hostIPAddress = internetTimeIPAddress;
 				writeToHaltLogFile("Connecting to time server...");
-				obj = new NTPClient(hostIPAddress);
+				obj = new NTPClient(internetTimeIPAddress);
 				obj.Connect(false);
 				writeToHaltLogFile("Got time from time server: " + obj.TransmitTimestamp.ToString());
 				return obj.TransmitTimestamp;
@@ -295,7 +292,7 @@ namespace SWSharedLib
 					CryptoStreamMode.Write);
 
 				//push data length
-				cs.Write(BitConverter.GetBytes((Int32)data.Length),0,4);
+				cs.Write(BitConverter.GetBytes(data.Length),0,4);
 
 				//push data
 				cs.Write(data, 0, data.Length);
