@@ -68,7 +68,7 @@ namespace Halt {
 		private System.Windows.Forms.MenuItem startHaltMenuItem;
 		private System.Windows.Forms.MenuItem saveMenuItem;
 		private System.Windows.Forms.MenuItem fileFirstBreakMenuItem;
-		private System.Windows.Forms.MenuItem fileSeondBreakMenuItem;
+		private System.Windows.Forms.MenuItem fileSecondBreakMenuItem;
 		private System.Windows.Forms.MainMenu mainMenu;
 		private System.Windows.Forms.Splitter leftSplitter;
 		private System.Windows.Forms.Panel bottomCategoryPanel;
@@ -79,7 +79,7 @@ namespace Halt {
         private MenuItem controlsFirstSeparatorMenuItem;
         private Label scheduledChangeLabel;
         private Label scheduledDeleteLabel;
-        private MenuItem menuItem1;
+        private MenuItem controlsSecondSeparatorMenuItem;
         private Button clearInsertRowButton;
         private MenuItem downloadMI;
         private MenuItem updateSiteGroupsMI;
@@ -233,14 +233,14 @@ namespace Halt {
             this.getUserRulesMI = new System.Windows.Forms.MenuItem();
             this.fileImportMenuItem = new System.Windows.Forms.MenuItem();
             this.fileExportMenuItem = new System.Windows.Forms.MenuItem();
-            this.fileSeondBreakMenuItem = new System.Windows.Forms.MenuItem();
+            this.fileSecondBreakMenuItem = new System.Windows.Forms.MenuItem();
             this.fileExitMenuItem = new System.Windows.Forms.MenuItem();
             this.controlsMenuItem = new System.Windows.Forms.MenuItem();
             this.stopHaltMenuItem = new System.Windows.Forms.MenuItem();
             this.startHaltMenuItem = new System.Windows.Forms.MenuItem();
             this.controlsFirstSeparatorMenuItem = new System.Windows.Forms.MenuItem();
             this.controlsChangePasswordMenuItem = new System.Windows.Forms.MenuItem();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.controlsSecondSeparatorMenuItem = new System.Windows.Forms.MenuItem();
             this.optionsMenuItem = new System.Windows.Forms.MenuItem();
             this.downloadMI = new System.Windows.Forms.MenuItem();
             this.updateSiteGroupsMI = new System.Windows.Forms.MenuItem();
@@ -692,7 +692,7 @@ namespace Halt {
             this.getUserRulesMI,
             this.fileImportMenuItem,
             this.fileExportMenuItem,
-            this.fileSeondBreakMenuItem,
+            this.fileSecondBreakMenuItem,
             this.fileExitMenuItem});
             this.fileMenuItem.Text = "File";
             // 
@@ -731,10 +731,10 @@ namespace Halt {
             this.fileExportMenuItem.Text = "Export";
             this.fileExportMenuItem.Click += new System.EventHandler(this.fileExportMenuItem_Click);
             // 
-            // fileSeondBreakMenuItem
+            // fileSecondBreakMenuItem
             // 
-            this.fileSeondBreakMenuItem.Index = 6;
-            this.fileSeondBreakMenuItem.Text = "-";
+            this.fileSecondBreakMenuItem.Index = 6;
+            this.fileSecondBreakMenuItem.Text = "-";
             // 
             // fileExitMenuItem
             // 
@@ -750,7 +750,7 @@ namespace Halt {
             this.startHaltMenuItem,
             this.controlsFirstSeparatorMenuItem,
             this.controlsChangePasswordMenuItem,
-            this.menuItem1,
+            this.controlsSecondSeparatorMenuItem,
             this.optionsMenuItem});
             this.controlsMenuItem.Text = "Controls";
             // 
@@ -777,10 +777,10 @@ namespace Halt {
             this.controlsChangePasswordMenuItem.Text = "Change Password";
             this.controlsChangePasswordMenuItem.Click += new System.EventHandler(this.controlsChangePasswordMenuItem_Click);
             // 
-            // menuItem1
+            // controlsSecondSeparatorMenuItem
             // 
-            this.menuItem1.Index = 4;
-            this.menuItem1.Text = "-";
+            this.controlsSecondSeparatorMenuItem.Index = 4;
+            this.controlsSecondSeparatorMenuItem.Text = "-";
             // 
             // optionsMenuItem
             // 
@@ -910,24 +910,24 @@ namespace Halt {
                 if (e.X < SWControls.startWidth && e.Y > SWControls.startHeight) {
                     // The division maps a pixel to a row or column, and the clamp keeps clicks on
                     // the grid's far edge inside the week array.
-                    int counter = Math.Max(0, Math.Min(SWControls.numberOfDays - 1, (e.Y - SWControls.startHeight) / SWControls.scheduleBoxHeight));
+                    int day = Math.Max(0, Math.Min(SWControls.numberOfDays - 1, (e.Y - SWControls.startHeight) / SWControls.scheduleBoxHeight));
                     for (int i = 0; i < SWControls.numberOfHours; i++) {
-                        currentSchedule.week[counter, i] = value;
+                        currentSchedule.week[day, i] = value;
                     }
                 }
-                // uphor panel
+                // upper panel
                 else if (e.X > SWControls.startWidth && e.Y < SWControls.startHeight) {
-                    int counter = Math.Max(0, Math.Min(SWControls.numberOfHours - 1, (e.X - SWControls.startWidth) / SWControls.scheduleBoxWidth));
+                    int hour = Math.Max(0, Math.Min(SWControls.numberOfHours - 1, (e.X - SWControls.startWidth) / SWControls.scheduleBoxWidth));
                     for (int i = 0; i < SWControls.numberOfDays; i++) {
-                        currentSchedule.week[i, counter] = value;
+                        currentSchedule.week[i, hour] = value;
                     }
                 }
                 // bottom right panel
                 else if (e.X > SWControls.startWidth && e.Y > SWControls.startHeight) {
-                    int counter1 = Math.Max(0, Math.Min(SWControls.numberOfDays - 1, (e.Y - SWControls.startHeight) / SWControls.scheduleBoxHeight));
-                    int counter2 = Math.Max(0, Math.Min(SWControls.numberOfHours - 1, (e.X - SWControls.startWidth) / SWControls.scheduleBoxWidth));
+                    int day = Math.Max(0, Math.Min(SWControls.numberOfDays - 1, (e.Y - SWControls.startHeight) / SWControls.scheduleBoxHeight));
+                    int hour = Math.Max(0, Math.Min(SWControls.numberOfHours - 1, (e.X - SWControls.startWidth) / SWControls.scheduleBoxWidth));
                     // A single cell click toggles that cell and ignores which button was used.
-                    currentSchedule.week[counter1, counter2] = !currentSchedule.week[counter1, counter2];
+                    currentSchedule.week[day, hour] = !currentSchedule.week[day, hour];
                 }
                 // top left corner
                 else if (e.X < SWControls.startWidth && e.Y < SWControls.startHeight) {
@@ -1279,18 +1279,18 @@ namespace Halt {
                     }
                     if (ok) {
                         Category tmpCats = categories;
-                        Category tmpCats2 = categories;
+                        Category previousCategory = categories;
                         // The loop tests tmpCats.cid before the null check, so the category is
                         // expected to be in the list.
                         while (c.cid != tmpCats.cid && tmpCats != null) {
-                            tmpCats2 = tmpCats;
+                            previousCategory = tmpCats;
                             tmpCats = tmpCats.getNextCategory();
                         }
                         if (tmpCats == categories) {
                             categories = categories.getNextCategory();
                         }
                         else {
-                            tmpCats2.setNextCategory(tmpCats.getNextCategory());
+                            previousCategory.setNextCategory(tmpCats.getNextCategory());
                         }
                         return true;
                     }
@@ -1397,18 +1397,18 @@ namespace Halt {
 
         private void deleteCurrentSite() {
             Site sitesTmp = sites;
-            Site sitesTmp2 = sitesTmp;
+            Site previousSite = sitesTmp;
             // The sid comparison runs before the null check, so currentSite must still be in the
             // list.
             while (sitesTmp.sid != currentSite.sid && sitesTmp != null) {
-                sitesTmp2 = sitesTmp;
+                previousSite = sitesTmp;
                 sitesTmp = sitesTmp.getNextSite();
             }
             if (sitesTmp == sites) {
                 sites = sites.getNextSite();
             }
             else {
-                sitesTmp2.setNextSite(sitesTmp.getNextSite());
+                previousSite.setNextSite(sitesTmp.getNextSite());
             }
             populateSitesListView();
             // garbage collector
@@ -1461,7 +1461,7 @@ namespace Halt {
                     }
                     else if (!currentSite.category.change.Equals(Schedule.Never)) {
                         currentSite.setChangeToSite(new Site(SWControls.cleanUpUrl(this.newSiteTextBox.Text), (long)this.chooseCategoryComboBox.SelectedValue, currentSite.sid, null), Schedule.getChangeTime(currentSite.category.change, this.syncTime));
-                        System.Windows.Forms.MessageBox.Show("This change will be applyed on " + Schedule.getChangeTime(currentSite.category.change.ToString(), this.syncTime));
+                        System.Windows.Forms.MessageBox.Show("This change will be applyed on " + Schedule.getChangeTime(currentSite.category.change, this.syncTime));
                     }
                 }
             }
@@ -1880,7 +1880,7 @@ namespace Halt {
 			// go over the limit 
 			string[] words = actualText.Split(' '); 
 			string processedText = string.Empty; 
-			int charCount = 1; 
+			int lineCount = 1; 
 
 			foreach(string word in words) 
 			{ 
@@ -1888,10 +1888,10 @@ namespace Halt {
 				// m_maxWidth 15, a break comes before the word that would take the total past 15,
 				// then 30, and so on.
 				if ( processedText.Length + word.Length > 
-					m_maxWidth * charCount) 
+					m_maxWidth * lineCount) 
 				{ 
 					processedText += "\n" + word; 
-					charCount++; 
+					lineCount++; 
 				} 
 				else 
 				{ 
@@ -1917,9 +1917,7 @@ namespace Halt {
 							HaltStatusForm statusForm = new HaltStatusForm();
 							statusForm.ShowDialog();
 							if (statusForm.exit) {
-								// Passing false disables the editing controls; the parameter name
-								// reads the opposite way.
-								DisableHaltControlCenter(false);
+								EnableHaltControlCenter(false);
 								Close();
 							}
 							break;
@@ -1954,26 +1952,26 @@ namespace Halt {
 			}
 		}
 		
-		private void DisableHaltControlCenter(bool disable) {
-			this.sitesGroupBox.Enabled = disable;
-			this.categoryGroupBox.Enabled = disable;
-            this.schedulePanel.Enabled = disable;
-			this.controlsMenuItem.Enabled = disable;
-            this.saveAndCloseButton.Enabled = disable;
-			this.saveMenuItem.Enabled = disable;
-			this.fileImportMenuItem.Enabled = disable;
-			this.fileExportMenuItem.Enabled = disable;
-			this.stopOrStart.Enabled = disable;	
+		private void EnableHaltControlCenter(bool enable) {
+			this.sitesGroupBox.Enabled = enable;
+			this.categoryGroupBox.Enabled = enable;
+            this.schedulePanel.Enabled = enable;
+			this.controlsMenuItem.Enabled = enable;
+            this.saveAndCloseButton.Enabled = enable;
+			this.saveMenuItem.Enabled = enable;
+			this.fileImportMenuItem.Enabled = enable;
+			this.fileExportMenuItem.Enabled = enable;
+			this.stopOrStart.Enabled = enable;	
 		}
 		#endregion
 
 		#region HaltControlCenter Create SiteGroup
 		private void DownloadSiteGroups() {
 			try {
-                WebRequestProgressBar progres = new WebRequestProgressBar(WebRequestType.DownloadSiteGroups, null,
+                WebRequestProgressBar progress = new WebRequestProgressBar(WebRequestType.DownloadSiteGroups, null,
                                                                             null);
-				progres.PerformTask();
-				progres.ShowDialog();
+				progress.PerformTask();
+				progress.ShowDialog();
 				UpdateSiteGroupsMenuItems();
 			}
 			catch (Exception exc) {
@@ -2057,11 +2055,11 @@ namespace Halt {
 							SWControls.writeToLogFile("HaltControl: siteGroupMI_Click: file name outside data folder: " + miSiteGroup.filename);
 							return;
 						}
-                        WebRequestProgressBar progres = new WebRequestProgressBar(WebRequestType.DownloadDataFromServer,
+                        WebRequestProgressBar progress = new WebRequestProgressBar(WebRequestType.DownloadDataFromServer,
                                                                                     miSiteGroup.url, siteGroupPath);
-						progres.PerformTask();
-						progres.ShowDialog();
-                        if (progres.success) {
+						progress.PerformTask();
+						progress.ShowDialog();
+                        if (progress.success) {
                             mergeDataFileFromSWServerWithUserData(siteGroupPath);							
 						}
 					}
