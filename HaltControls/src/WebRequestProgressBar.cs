@@ -69,7 +69,7 @@ namespace HaltControls
         }
 
         /// <summary>
-        /// Contructor for user authentication
+        /// Constructor for user authentication
         /// </summary>
         public WebRequestProgressBar(WebRequestType webRequestType, string email, string username, string password)
         {
@@ -224,9 +224,9 @@ namespace HaltControls
                 myWebClient.DownloadFile(this.url, this.fileToSaveDataTo);                                
                 this.success = true;
             }
-            catch (Exception saveException)
+            catch (Exception exc)
             {
-                SWControls.writeToLogFile("downloadSitesAndCategoriesDataFileFromServer: " + saveException.ToString());
+                SWControls.writeToLogFile("downloadSitesAndCategoriesDataFileFromServer: " + exc.ToString());
             }
         }
 
@@ -254,9 +254,9 @@ namespace HaltControls
                 if (t != null)
                     t.Abort();
             }
-            catch (Exception saveException)
+            catch (Exception exc)
             {
-                SWControls.writeToLogFile("saveFileOnServer: " + saveException.ToString());
+                SWControls.writeToLogFile("saveFileOnServer: " + exc.ToString());
             }
         }
 
@@ -269,9 +269,9 @@ namespace HaltControls
             catch (ThreadAbortException)
             {
             }
-            catch (Exception saveException)
+            catch (Exception exc)
             {
-                SWControls.writeToLogFile("callGetTimeMethod:" + saveException.ToString());
+                SWControls.writeToLogFile("callGetTimeMethod:" + exc.ToString());
             }
         }
 
@@ -309,9 +309,9 @@ namespace HaltControls
                 // before the dialog was shown.
                 requestDone = true;
             }
-            catch (Exception saveException)
+            catch (Exception exc)
             {
-                SWControls.writeToLogFile("cancelButton:WebRequestProgressBar:" + saveException.ToString());
+                SWControls.writeToLogFile("cancelButton:WebRequestProgressBar:" + exc.ToString());
             }
         }
         #endregion

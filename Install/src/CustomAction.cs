@@ -26,21 +26,21 @@ namespace Install
             string dirPath = path.Substring(0, path.LastIndexOf("\\"));
 
             // path for Halt in registry
-			RegistryKey swKey = null;
-			RegistryKey softwarePath = null;
-			RegistryKey haltPath = null;
+			RegistryKey softwareKey = null;
+			RegistryKey vendorKey = null;
+			RegistryKey haltKey = null;
 
 			try
 			{
 				//Code to add to registry here
-                swKey = Registry.LocalMachine.OpenSubKey("Software", true);
-                softwarePath = swKey.CreateSubKey("Qualetia");
-				haltPath = softwarePath.CreateSubKey("Halt");
+                softwareKey = Registry.LocalMachine.OpenSubKey("Software", true);
+                vendorKey = softwareKey.CreateSubKey("Qualetia");
+				haltKey = vendorKey.CreateSubKey("Halt");
                 // Other Halt components read the install folder from this value.
-                haltPath.SetValue(SWShared.registryInstallPathName, dirPath);
-                haltPath.Close();
-                softwarePath.Close();
-                swKey.Close();
+                haltKey.SetValue(SWShared.registryInstallPathName, dirPath);
+                haltKey.Close();
+                vendorKey.Close();
+                softwareKey.Close();
 			}
 			catch( Exception e )
 			{
@@ -124,9 +124,9 @@ namespace Install
                 // Status 3 means the user refused both options. base.Install has not run, so only
                 // the install folder written above is taken back, and throwing makes the installer
                 // abort instead of finishing without credentials.
-                haltPath = Registry.LocalMachine.OpenSubKey("Software\\Qualetia\\Halt", true);
-                haltPath.DeleteValue(SWShared.registryInstallPathName);
-                haltPath.Close();
+                haltKey = Registry.LocalMachine.OpenSubKey("Software\\Qualetia\\Halt", true);
+                haltKey.DeleteValue(SWShared.registryInstallPathName);
+                haltKey.Close();
                 throw new System.Configuration.Install.InstallException("" +
                     "In order to use Halt you must specify username and password " +
                     "or choose not to use username and password. Installation will not continue.\n");
@@ -162,29 +162,29 @@ namespace Install
                 // Stopping first keeps running processes from holding the files deleted below.
                 SWControls.stopHaltAndHaltMonitor();
 
-                RegistryKey swKey = null;
-                RegistryKey softwarePath = null;
-                RegistryKey haltPath = null;
+                RegistryKey softwareKey = null;
+                RegistryKey vendorKey = null;
+                RegistryKey haltKey = null;
 
-                swKey = Registry.LocalMachine.OpenSubKey("Software", true);
-                softwarePath = swKey.OpenSubKey("Qualetia", true);
-                haltPath = softwarePath.OpenSubKey("Halt", true);
-                haltPath.DeleteValue(SWShared.registryInstallPathName);
-                haltPath.Close();
+                softwareKey = Registry.LocalMachine.OpenSubKey("Software", true);
+                vendorKey = softwareKey.OpenSubKey("Qualetia", true);
+                haltKey = vendorKey.OpenSubKey("Halt", true);
+                haltKey.DeleteValue(SWShared.registryInstallPathName);
+                haltKey.Close();
                 // remove key entry for Halt
-                softwarePath.DeleteSubKeyTree("Halt");
+                vendorKey.DeleteSubKeyTree("Halt");
 
                 // The vendor key is removed only when no other product subkeys remain under it.
-                if (softwarePath.SubKeyCount == 0)
+                if (vendorKey.SubKeyCount == 0)
                 {
-                    softwarePath.Close();	// should close before deleting it
-                    swKey.DeleteSubKeyTree("Qualetia");
+                    vendorKey.Close();	// should close before deleting it
+                    softwareKey.DeleteSubKeyTree("Qualetia");
                 }
                 else
                 {
-                    softwarePath.Close();
+                    vendorKey.Close();
                 }
-                swKey.Close();
+                softwareKey.Close();
                 // Saved data is kept unless the user confirms, so a reinstall can reuse it.
                 DialogResult result = MessageBox.Show("Delete saved data files (sites and categories, " +
                     "log and other files)?", "Confirm delete", MessageBoxButtons.YesNo);
