@@ -219,40 +219,40 @@ namespace HaltControls
 		/// Stops at the first failure: an empty field, an Until before syncTime, or a Schedule
 		/// block with no schedule. A null string throws, shows the exception, and returns false.
 		/// </summary>
-		public static bool isThisValidCategoryData(String n, String d, String b,
-			String c, String au, DateTime udt, Schedule sch, DateTime syncTime, bool displayErrorMessage)
+		public static bool isThisValidCategoryData(String name, String description, String block,
+			String change, String autoUpdate, DateTime until, Schedule schedule, DateTime syncTime, bool displayErrorMessage)
 		{
 			try
 			{
 				String errorMessage = "";
 				bool isSuccess = true;
-				if (n.Equals(""))
+				if (name.Equals(""))
 				{
 					errorMessage = "Invalid category 'Name'.";
 					isSuccess = false;
-				} else if (d.Equals(""))
+				} else if (description.Equals(""))
 				{
 					errorMessage = "Invalid category 'Description'.";
 					isSuccess = false;
-				} else if (b.Equals(""))
+				} else if (block.Equals(""))
 				{
 					errorMessage = "Invalid category 'Block' value.";
 					isSuccess = false;
-				} else if (c.Equals(""))
+				} else if (change.Equals(""))
 				{
 					errorMessage = "Invalid category 'Change' value.";
 					isSuccess = false;
-				} else if (au.Equals(""))
+				} else if (autoUpdate.Equals(""))
 				{
 					errorMessage = "Invalid category 'Auto Update' value. Please choose Yes/No value from combo box.";
 					isSuccess = false;
-				} else if (syncTime.Ticks > udt.Ticks) // date blocks in past?
+				} else if (syncTime.Ticks > until.Ticks) // date blocks in past?
 				{
 					errorMessage = "Invalid category 'Until' date and time. You have chosen date and time in past. Now: " +
-						syncTime.ToString() + " and your: " + udt.ToString();
+						syncTime.ToString() + " and your: " + until.ToString();
 					isSuccess = false;
-				} else if (b.Equals(Category.Schedule_Block)
-					&& sch == null)
+				} else if (block.Equals(Category.Schedule_Block)
+					&& schedule == null)
 				{
 					errorMessage = "You have chosen for 'Block' type 'Schedule' but you haven't made schedule. Please click on 'Sch' button and make schedule for this category.";
 					isSuccess = false;

@@ -175,15 +175,15 @@ namespace SWSharedLib
 
 		public static DateTime getTimeFromInternet()
 		{
-			NTPClient obj;
+			NTPClient ntpClient;
 
 			try 
 			{
 				writeToHaltLogFile("Connecting to time server...");
-				obj = new NTPClient(internetTimeIPAddress);
-				obj.Connect(false);
-				writeToHaltLogFile("Got time from time server: " + obj.TransmitTimestamp.ToString());
-				return obj.TransmitTimestamp;
+				ntpClient = new NTPClient(internetTimeIPAddress);
+				ntpClient.Connect(false);
+				writeToHaltLogFile("Got time from time server: " + ntpClient.TransmitTimestamp.ToString());
+				return ntpClient.TransmitTimestamp;
 			}
 			catch(ThreadAbortException e)
 			{

@@ -1503,9 +1503,9 @@ namespace Halt {
         }
 
         private void optionsMenuItem_Click(object sender, System.EventArgs e) {
-            HaltOptionsForm hwcOptions = new HaltOptionsForm(this);
-            hwcOptions.ShowDialog();
-            hwcOptions.Dispose();
+            HaltOptionsForm optionsForm = new HaltOptionsForm(this);
+            optionsForm.ShowDialog();
+            optionsForm.Dispose();
         }
 
         /// <summary>
