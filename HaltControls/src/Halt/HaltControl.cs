@@ -137,7 +137,6 @@ namespace Halt {
 			SWControls.unlockFiles();
 			Hashtable oldCategories = null, newCategories = null;
 			SWControls.loadSitesAndCategoriesData(out oldCategories, out newCategories, out sites, out categories, syncTime, SWShared.sitesAndCategoriesDataFile);
-			SWControls.forEachSiteSetCategoryReference(sites, categories);
 			SWControls.checkCategoriesAndSites(sites, categories, out sites, out categories, syncTime);
 			SWControls.lockFiles();
 			populateSitesListView();
