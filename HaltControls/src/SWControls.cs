@@ -290,14 +290,9 @@ namespace HaltControls
 		public static bool saveSitesAndCategoriesData(Site sites, Category categories, string filename)
 		{
 			FileStream fileStream = null;
-			string path = dataFilePath(filename);
-			// lockFiles leaves Halt's own data file read-only, which FileMode.Create can't replace.
-			bool isProtected = Array.IndexOf(protectedFiles(), path) >= 0;
 			try
 			{
-				if (isProtected)
-					unlockFiles();
-				fileStream = new FileStream(path, FileMode.Create, FileAccess.Write);
+				fileStream = new FileStream(dataFilePath(filename), FileMode.Create, FileAccess.Write);
 				BinaryWriter writer = new BinaryWriter(fileStream);
 				bool ok = true;
 				writer.Write(categories != null);
@@ -318,8 +313,6 @@ namespace HaltControls
 			{
 				if (fileStream != null)
 					fileStream.Close();
-				if (isProtected)
-					lockFiles();
 			}
 		}
 

@@ -1753,7 +1753,11 @@ namespace Halt {
                     ok = false;	
                 }
                 if (SWControls.getHaltStatus() == ServiceControllerStatus.Stopped) {
-					if (SWControls.saveSitesAndCategoriesData(sites, categories, SWShared.sitesAndCategoriesDataFile)) {
+                    // lockFiles leaves the data file read-only, which the save can't replace.
+                    SWControls.unlockFiles();
+                    bool saved = SWControls.saveSitesAndCategoriesData(sites, categories, SWShared.sitesAndCategoriesDataFile);
+                    SWControls.lockFiles();
+					if (saved) {
 						MessageBox.Show("Data saved successfully!");	
                         // ok then reflects the restart, so a successful save followed by a failed
                         // restart still returns false and the form stays open.
